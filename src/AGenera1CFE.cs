@@ -307,4 +307,50 @@ namespace GeneXus.Programs {
       private long[] P00CB2_A1EmpresaId ;
    }
 
+
+   public class agenera1cfe__default : IDataStoreHelper
+   {
+      public string getDataStoreName( )
+      {
+         return "Default";
+      }
+
+      public string getSQL( int cursor )
+      {
+         return "SELECT FEFechaAlta, FECabId, FEFacturaEsExterna, FECabEstadoFactura, EmpresaId FROM FECab WHERE EmpresaId = @AV8EmpresaId and FEFechaAlta = @AV21FEFechaAlta and FECabId = @AV17FECabId ORDER BY EmpresaId, FEFechaAlta, FECabId" ;
+      }
+
+      /// <summary>
+      /// Binds the company, the date (stored as yyyy-MM-dd text) and the header id of P00CB2.
+      /// </summary>
+      public void setParameters( int cursor ,
+                                 System.Data.IDbCommand stmt ,
+                                 Object[] parms )
+      {
+         String[] names = new String[] {"@AV8EmpresaId", "@AV21FEFechaAlta", "@AV17FECabId"} ;
+         Object[] values = new Object[] {parms[0], ((DateTime)parms[1]).ToString("yyyy-MM-dd"), parms[2]} ;
+         for ( int i = 0 ; i < names.Length ; i++ )
+         {
+            System.Data.IDbDataParameter prm = stmt.CreateParameter();
+            prm.ParameterName = names[i];
+            prm.Value = values[i];
+            stmt.Parameters.Add(prm);
+         }
+      }
+
+      public void getResults( int cursor ,
+                              System.Data.IDataReader rslt ,
+                              Object[] buf )
+      {
+         ((DateTime[]) buf[0])[0] = rslt.GetDateTime(0) ;
+         ((long[]) buf[1])[0] = rslt.GetInt64(1) ;
+         ((bool[]) buf[3])[0] = rslt.IsDBNull(2) ;
+         ((short[]) buf[2])[0] = (((bool[]) buf[3])[0] ? (short)0 : rslt.GetInt16(2)) ;
+         ((bool[]) buf[5])[0] = rslt.IsDBNull(3) ;
+         ((string[]) buf[4])[0] = (((bool[]) buf[5])[0] ? "" : rslt.GetString(3)) ;
+         ((long[]) buf[6])[0] = rslt.GetInt64(4) ;
+      }
+
+   }
+
 }
