@@ -38,8 +38,8 @@ namespace GeneXus.Programs {
             }
             // Positions: company, invoice header, day, month, year.
             args = (String[])parms.ToArray(typeof(String));
-            // The parsed values are cast straight to long or short, so a value outside the range
-            // of the target type is not checked here.
+            // The parsed values are cast straight to long or short; a value outside the range of
+            // the target type throws OverflowException, and Main returns 1.
             long aP0_EmpresaId = (long)(NumberUtil.Val( ((args.Length>0)?args[0]:""), "."));
             long aP1_FECabId = (long)(NumberUtil.Val( ((args.Length>1)?args[1]:""), "."));
             short aP2_dia = (short)(NumberUtil.Val( ((args.Length>2)?args[2]:""), "."));
