@@ -133,8 +133,8 @@ namespace GeneXus.Programs {
          this.AV18dia = aP2_dia;
          this.AV19mes = aP3_mes;
          // There is no fourth ref parameter here, so this reads the private field aP4_anio. That
-         // field is not set in the code shown, and the value the caller gets back for the year
-         // comes from this field.
+         // field is set only at the end of this method, after this read, and the year returned to
+         // the caller comes from it.
          this.AV20anio = aP4_anio;
          initialize();
          executePrivate();
